@@ -101,6 +101,7 @@ namespace DocPacker
 
                 if (!this.Option.Partial || PathUtility.NormalizePath(themesFolder) != PathUtility.NormalizePath(outputTheme))
                 {
+                    Directory.CreateDirectory(outputTheme);
                     foreach (var folder in Directory.EnumerateDirectories(themesFolder))
                     {
                         if (!IgnoreList.IfFolderIgnored(folder))

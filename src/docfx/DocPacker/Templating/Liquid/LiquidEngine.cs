@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 using DocPacker.Templating.Context;
@@ -69,7 +70,7 @@ namespace DocPacker.Templating.Liquid
 
             using (var fs = File.Open(outputFile, FileMode.Create))
             {
-                template.Render(fs, new RenderParameters()
+                template.Render(fs, new RenderParameters(CultureInfo.InvariantCulture)
                 {
                     LocalVariables = PageData
                 });
