@@ -119,7 +119,7 @@ namespace DocPacker
 
             if (!string.IsNullOrWhiteSpace(profileFile))
             {
-                profileFile = PathUtility.NormalizePath(profileFile);
+                profileFile = Path.GetFullPath(profileFile);
                 MetadataUtility.LoadMetadataDefinition(profileFile);
             }
 

@@ -25,12 +25,12 @@ namespace DocPacker.Templating.Context
         {
             ValidationHelper.NotEmpty(fileName);
 
-            fileName = PathUtility.NormalizePath(fileName);
+            var fileKey = PathUtility.NormalizePath(fileName);
             if (!File.Exists(fileName)) return;
 
             lock (_loadedFiles)
             {
-                if (_loadedFiles.Contains(fileName))
+                if (_loadedFiles.Contains(fileKey))
                 {
                     return;
                 }
@@ -61,7 +61,7 @@ namespace DocPacker.Templating.Context
                         }
                     }
                 }
-                _loadedFiles.Add(fileName);
+                _loadedFiles.Add(fileKey);
             }
         }
 
