@@ -84,7 +84,7 @@ namespace DocPacker
                         CheckNoIndexNoFollow(themesFolder);
                     }
                 }
-                catch
+                catch (Exception e) when (!(e is ApplicationException))
                 {
                     Console.WriteLine("Bypass NoIndexNoFollowCheck since it is not configured in App.config.");
                 }
