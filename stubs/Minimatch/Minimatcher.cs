@@ -38,9 +38,9 @@ namespace Minimatch
         /// </summary>
         /// <param name="pattern">The glob pattern</param>
         /// <param name="options">The matching options</param>
-        public Minimatcher(string pattern, Options options = null)
+        public Minimatcher(string pattern, Options options)
         {
-            this.options = options ?? new Options();
+            this.options = options;
             var globOptions = new GlobOptions();
             globOptions.Evaluation.CaseInsensitive = this.options.IgnoreCase;
             this.glob = Glob.Parse(this.Normalize(pattern), globOptions);
