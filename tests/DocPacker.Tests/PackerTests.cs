@@ -19,6 +19,8 @@ namespace DocPacker.Tests
         {
             using (var site = new TestSite())
             {
+                // the toc shares img.png with the resource item: both copies run at once
+                site.Write("src/repo/.manifest", TestSite.Manifest.Replace("\"toc.json\"", "\"toc.json\", \"image\": \"img.png\""));
                 site.Pack("out");
 
                 Assert.True(site.Exists("out/repo/_themes/Conceptual.html.liquid"));
@@ -45,7 +47,7 @@ namespace DocPacker.Tests
             {
                 site.Write("src/repo/_themes/Conceptual.html.liquid", "{{ content }}|{{ page.title }}|{{ page._op_rawTitle }}|{{ page_metadata }}|{% style css/site.css %}|{% js js/a.js data-main=js/main.js %}|{% img img/logo.png Logo %}|{% loc greeting %}|{% include header %}|{{ 'a-b' | name_value_map: '\"a\":\"z\"' }}")
                     .Write("src/repo/_themes/_includes/header.liquid", "<header>{% loc headerText %}</header>")
-                    .Write("src/repo/_themes/yml/Conceptual.html.yml", "- uid: greeting\n  name: Hello reader\n")
+                    .Write("src/repo/_themes/yml/Conceptual.html.yml", "- uid: greeting\n  name: Hello\n- uid: greeting\n  name: Hello reader\n")
                     .Write("src/repo/_themes/yml/header.yml", "- uid: headerText\n  name: Head text\n");
 
                 var log = site.Pack("out");
@@ -54,6 +56,7 @@ namespace DocPacker.Tests
                 Assert.StartsWith("<p>Body</p>|Hi|Raw|", html);
                 Assert.Contains("<meta name=\"title\" content=\"Hi\" />", html);
                 Assert.Contains("<meta name=\"tags\" content=\"x\" />\n<meta name=\"tags\" content=\"y\" />", html.Replace("\r", string.Empty));
+                Assert.Contains("<meta name=\"counts\" content=\"1\" />\n<meta name=\"counts\" content=\"2\" />", html.Replace("\r", string.Empty));
                 Assert.Contains("|<link rel=\"stylesheet\" href=\"../_themes/css/site.css\">|", html);
                 Assert.Contains("|<script src=\"../_themes/js/a.js\" data-main=\"../_themes/js/main.js\"></script>|", html);
                 Assert.Contains("|<img src=\"../_themes/img/logo.png\" alt=\"Logo\">|", html);
@@ -95,10 +98,12 @@ namespace DocPacker.Tests
         {
             using (var site = new TestSite())
             {
+                // articles2 begins with the source folder's name but lies beside it
+                site.Write("src/repo/.manifest", TestSite.Manifest.Replace("\"toc.html\"", "\"articles2/toc.html\"")).Write("src/repo/articles2/toc.html", "toc");
                 site.Pack("out", source: site.PathOf("src/repo/articles"), partial: true);
 
                 Assert.StartsWith("<main><p>Body</p></main>", site.Read("out/articles/a.html"));
-                Assert.False(site.Exists("out/toc.html"));
+                Assert.False(site.Exists("out/articles2/toc.html"));
                 Assert.False(site.Exists("out/img.png"));
                 Assert.False(site.Exists("out/.manifest"));
             }

@@ -27,7 +27,7 @@ namespace DocPacker.Tests
             this.Root = Path.Combine(Path.GetTempPath(), "docpacker-" + Guid.NewGuid().ToString("N"));
             this.Write("src/repo/.manifest", Manifest)
                 .Write("src/repo/articles/a.html", "<p>Body</p>")
-                .Write("src/repo/articles/a.mta.json", @"{""layout"": ""Conceptual"", ""title"": ""Hi"", ""robots"": ""noindex"", ""tags"": [""x"", ""y""], ""rawTitle"": ""Raw"", ""wordCount"": 3, ""_op_hidden"": ""h""}")
+                .Write("src/repo/articles/a.mta.json", @"{""layout"": ""Conceptual"", ""title"": ""Hi"", ""robots"": ""noindex"", ""tags"": [""x"", ""y""], ""counts"": [1, 2], ""rawTitle"": ""Raw"", ""wordCount"": 3, ""_op_hidden"": ""h""}")
                 .Write("src/repo/articles/b.html", "<p>No metadata</p>")
                 .Write("src/repo/toc.html", "<p>toc</p>")
                 .Write("src/repo/toc.mta.json", @"{""k"": ""v"", ""_op_x"": 1}")

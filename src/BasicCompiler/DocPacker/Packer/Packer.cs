@@ -262,9 +262,9 @@ namespace DocPacker
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(dest));
 
-                using (var source = File.Open(src, FileMode.Open))
+                using (var source = File.Open(src, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    using (var destination = File.Create(dest))
+                    using (var destination = new FileStream(dest, FileMode.Create, FileAccess.Write, FileShare.Write))
                     {
                         await source.CopyToAsync(destination);
                     }

@@ -221,10 +221,10 @@ namespace DocPacker.Utility
 
             if (obj is System.Collections.IList && obj.GetType().IsGenericType)
             {
-                var array = obj as IEnumerable<object>;
+                var array = obj as System.Collections.IEnumerable;
                 if (array != null)
                 {
-                    return array.Select(Convert.ToString).Where(s => !string.IsNullOrEmpty(s));
+                    return array.Cast<object>().Select(Convert.ToString).Where(s => !string.IsNullOrEmpty(s));
                 }
             }
 

@@ -66,9 +66,9 @@ namespace DocPacker.Utility
             ValidationHelper.NotEmpty(targetFileOrFolder, "targetFileOrFolder");
             ValidationHelper.NotEmpty(rootFolder, "rootFolder");
 
-            return Path.GetFullPath(new Uri(targetFileOrFolder).LocalPath)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
-                .StartsWith(NormalizeDirectoryPath(rootFolder), StringComparison.OrdinalIgnoreCase);
+            return (Path.GetFullPath(new Uri(targetFileOrFolder).LocalPath)
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar)
+                .StartsWith(NormalizeDirectoryPath(rootFolder) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
         public static bool IsFileMatched(string rootFolder, string filename, string match)

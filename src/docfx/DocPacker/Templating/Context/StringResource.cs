@@ -56,7 +56,7 @@ namespace DocPacker.Templating.Context
 
                             if (yBasicNodeUid != null && yBasicNodeName != null)
                             {
-                                _locStrings.Add((yBasicNodeUid as YamlScalarNode).Value, (yBasicNodeName as YamlScalarNode).Value);
+                                _locStrings[(yBasicNodeUid as YamlScalarNode).Value] = (yBasicNodeName as YamlScalarNode).Value;
                             }
                         }
                     }
