@@ -343,7 +343,7 @@ namespace DocPacker
 
                     manifestItems.Add(new ManifestItem
                     {
-                        Type = "Resource",
+                        Type = ManifestItem.TypeResource,
                         Original = fileKey,
                         Output = new DocPacker.Templating.Context.Output
                         {
