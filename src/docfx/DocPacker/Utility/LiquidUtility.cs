@@ -29,8 +29,8 @@ namespace DocPacker.Utility
                 return;
             }
 
-            string strMetadata = await FileUtility.ReadFileAsync(Path.Combine(context.RootFolder, file.output.mtajson));
-            var metadata = JsonConvert.DeserializeObject<Dictionary<string, object>>(strMetadata);
+            string metadataContent = await FileUtility.ReadFileAsync(metadataPath);
+            var metadata = JsonConvert.DeserializeObject<Dictionary<string, object>>(metadataContent);
 
             if (metadata.ContainsKey("layout") && !string.IsNullOrEmpty(metadata["layout"] as string))
             {
