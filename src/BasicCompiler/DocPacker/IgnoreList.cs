@@ -75,12 +75,12 @@ namespace DocPacker
         /// <summary>
         /// Check if the given file is on ignore folder list.
         /// </summary>
-        /// <param name="filePath">Folder to check.</param>
+        /// <param name="folderPath">Folder to check.</param>
         /// <returns>Whether the folder is ignored.</returns>
-        public static bool IfFolderIgnored(string filePath)
+        public static bool IfFolderIgnored(string folderPath)
         {
-            ValidationHelper.NotNull(filePath, "filePath");
-            return _ignoreFileList.Any(ignoreFileMatcher => ignoreFileMatcher.IsMatch(filePath + "/"));    //Use the filePath + "/" matcher for folders.
+            ValidationHelper.NotNull(folderPath, "folderPath");
+            return _ignoreFileList.Any(ignoreFileMatcher => ignoreFileMatcher.IsMatch(folderPath + "/"));    //Use the folderPath + "/" matcher for folders.
         }
     }
 }

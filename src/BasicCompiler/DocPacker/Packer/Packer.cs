@@ -377,8 +377,8 @@ namespace DocPacker
                     var robotsMatches = meta.Where(x => string.Equals(x.Key, "ROBOTS", StringComparison.OrdinalIgnoreCase)).ToArray();
                     if (robotsMatches.Length == 1)
                     {
-                        var configArray = Convert.ToString(robotsMatches[0].Value).ToUpper().Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        if (!configArray.Contains("NOINDEX") || !configArray.Contains("NOFOLLOW"))
+                        var robotsValues = Convert.ToString(robotsMatches[0].Value).ToUpper().Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        if (!robotsValues.Contains("NOINDEX") || !robotsValues.Contains("NOFOLLOW"))
                         {
                             throw new ApplicationException(string.Format("Missing NOINDEX or NOFOLLOW in file {0}.", mtajsonFilePath));
                         }

@@ -41,10 +41,10 @@ namespace DocPacker.Utility
 
         static MetadataUtility()
         {
-            var bannedPathsValue = ConfigurationManager.AppSettings[BlackListConfigKey];
-            if (!string.IsNullOrEmpty(bannedPathsValue))
+            var blacklistValue = ConfigurationManager.AppSettings[BlackListConfigKey];
+            if (!string.IsNullOrEmpty(blacklistValue))
             {
-                blacklistMetadata = bannedPathsValue.Split(',');
+                blacklistMetadata = blacklistValue.Split(',');
             }
         }
 

@@ -49,14 +49,14 @@ namespace DocPacker.Templating.Context
                         var ymlNode = node as YamlMappingNode;
                         if (ymlNode != null)
                         {
-                            YamlNode yBasicNodeUid;
-                            ymlNode.Children.TryGetValue(new YamlScalarNode(KeyUid), out yBasicNodeUid);
-                            YamlNode yBasicNodeName;
-                            ymlNode.Children.TryGetValue(new YamlScalarNode(KeyName), out yBasicNodeName);
+                            YamlNode uidNode;
+                            ymlNode.Children.TryGetValue(new YamlScalarNode(KeyUid), out uidNode);
+                            YamlNode nameNode;
+                            ymlNode.Children.TryGetValue(new YamlScalarNode(KeyName), out nameNode);
 
-                            if (yBasicNodeUid != null && yBasicNodeName != null)
+                            if (uidNode != null && nameNode != null)
                             {
-                                _locStrings[(yBasicNodeUid as YamlScalarNode).Value] = (yBasicNodeName as YamlScalarNode).Value;
+                                _locStrings[(uidNode as YamlScalarNode).Value] = (nameNode as YamlScalarNode).Value;
                             }
                         }
                     }

@@ -61,7 +61,7 @@ namespace DocPacker.Templating.Liquid
             return null;
         }
 
-        public void RenderToFile(Template template, string outputFile, Hash PageData)
+        public void RenderToFile(Template template, string outputFile, Hash pageData)
         {
             if (template == null)
             {
@@ -72,7 +72,7 @@ namespace DocPacker.Templating.Liquid
             {
                 template.Render(fs, new RenderParameters(CultureInfo.InvariantCulture)
                 {
-                    LocalVariables = PageData
+                    LocalVariables = pageData
                 });
             }
         }

@@ -4,18 +4,18 @@ namespace DocPacker.Templating.Liquid
 {
     public static class NameValueMapFilter
     {
-        public static string NameValueMap(string Input, string map)
+        public static string NameValueMap(string input, string map)
         {
             map = "{" + map + "}";
             JObject jmap = JObject.Parse(map);
             foreach (var entry in jmap)
             {
-                if (Input.Contains(entry.Key))
+                if (input.Contains(entry.Key))
                 {
-                    Input = Input.Replace(entry.Key, entry.Value.ToString());
+                    input = input.Replace(entry.Key, entry.Value.ToString());
                 }
             }
-            return Input;
+            return input;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DocPacker.Templating.Liquid
 {
     public class Includes : IFileSystem
     {
-        private static readonly ConcurrentDictionary<string, Lazy<string>> layoutContentCache = new ConcurrentDictionary<string, Lazy<string>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, Lazy<string>> includeContentCache = new ConcurrentDictionary<string, Lazy<string>>(StringComparer.OrdinalIgnoreCase);
 
         public string Root { get; set; }
 
@@ -25,7 +25,7 @@ namespace DocPacker.Templating.Liquid
             LoadTemplateResource(context, templateName);
 
             var file = Path.Combine(Root, "_includes", templateName + ".liquid");
-            var content = layoutContentCache.GetOrAdd(file, filename =>
+            var content = includeContentCache.GetOrAdd(file, filename =>
             {
                 return FileUtility.ReadFile(filename);
             });
