@@ -10,7 +10,7 @@ namespace DocPacker.Tests
     #endregion Using Namespaces
 
     /// <summary>
-    /// Jobs that rest on the program's command line and on its DocPacker.dll.config, run as users run them
+    /// Tests that run the built program through its command line and its DocPacker.dll.config, as users run it
     /// </summary>
     public class ProgramTests
     {
